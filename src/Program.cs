@@ -20,11 +20,11 @@ static class Program
         Application.ThreadException += OnThreadException;
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
-        WebClientVersionCheck vc = new WebClientVersionCheck(StringResources.DecodeString(9081441),
+        VersionCheck vc = new VersionCheck(StringResources.DecodeString(9081441),
             Application.ProductVersion,
             Application.StartupPath);
         // The version check runs on its own thread, so the window does not wait on the network.
-        Thread verThread = new Thread(vc.GetVersion);
+        Thread verThread = new Thread(vc.CheckForNewVersion);
         verThread.Start();
         // Without administrator rights the tool shows a message and exits without opening the main
         // window.
