@@ -87,7 +87,7 @@ namespace RepairLib
             // nt52Button
             //
             this.nt52Button.AutoSize = true;
-            this.nt52Button.Location = new Point(100, 12);
+            this.nt52Button.Location = new Point(120, 12);
             this.nt52Button.Name = "nt52Button";
             this.nt52Button.TabIndex = 1;
             this.nt52Button.Text = "NT52";
@@ -101,9 +101,9 @@ namespace RepairLib
             //
             // driveBox
             //
-            this.driveBox.Location = new Point(100, 43);
+            this.driveBox.Location = new Point(120, 43);
             this.driveBox.Name = "driveBox";
-            this.driveBox.Size = new Size(120, 23);
+            this.driveBox.Size = new Size(100, 23);
             this.driveBox.TabIndex = 2;
             //
             // forceBox
@@ -117,7 +117,7 @@ namespace RepairLib
             // fixMbrBox
             //
             this.fixMbrBox.AutoSize = true;
-            this.fixMbrBox.Location = new Point(100, 78);
+            this.fixMbrBox.Location = new Point(120, 78);
             this.fixMbrBox.Name = "fixMbrBox";
             this.fixMbrBox.TabIndex = 4;
             this.fixMbrBox.Text = "Fix MBR";
