@@ -1,12 +1,10 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
 // Asks for the backup file the boot configuration is restored from
 public sealed class RestorePathDialog : Form
 {
-    private IContainer components = null;
     private Label pathLabel;
     private TextBox pathBox;
     private Button browseButton;
@@ -30,19 +28,6 @@ public sealed class RestorePathDialog : Form
     public bool IsCleanRestore()
     {
         return cleanRestoreBox.Checked;
-    }
-
-    protected override void Dispose(bool disposing)
-    {
-        if (disposing)
-        {
-            if (components != null)
-            {
-                components.Dispose();
-            }
-        }
-
-        base.Dispose(disposing);
     }
 
     private void InitializeComponent()

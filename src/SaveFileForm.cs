@@ -1,12 +1,10 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
 // Asks for the file the boot configuration is backed up to
 public sealed class SaveFileForm : Form
 {
-    private IContainer components = null;
     private Label pathLabel;
     private TextBox pathBox;
     private Button browseButton;
@@ -22,19 +20,6 @@ public sealed class SaveFileForm : Form
     public string GetFileName()
     {
         return pathBox.Text;
-    }
-
-    protected override void Dispose(bool disposing)
-    {
-        if (disposing)
-        {
-            if (components != null)
-            {
-                components.Dispose();
-            }
-        }
-
-        base.Dispose(disposing);
     }
 
     private void InitializeComponent()

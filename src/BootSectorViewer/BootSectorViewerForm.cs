@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
@@ -10,7 +9,6 @@ namespace BootSectorViewer
     // Shows sector 0 of each disk: a hex dump, the partition table and the signature
     public class BootSectorViewerForm : Form
     {
-        private IContainer components = null;
         private ComboBox diskBox;
         private TextBox sectorBox;
 
@@ -28,19 +26,6 @@ namespace BootSectorViewer
             {
                 diskBox.SelectedIndex = 0;
             }
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                if (components != null)
-                {
-                    components.Dispose();
-                }
-            }
-
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

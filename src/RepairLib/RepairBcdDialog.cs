@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -10,7 +9,6 @@ namespace RepairLib
     // Options for rebuilding the boot configuration from a Windows folder
     public class RepairBcdDialog : Form
     {
-        private IContainer components = null;
         private Label osFolderLabel;
         private TextBox osFolderBox;
         private Button browseButton;
@@ -65,19 +63,6 @@ namespace RepairLib
         public string Firmware
         {
             get { return firmwareBox.Text; }
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                if (components != null)
-                {
-                    components.Dispose();
-                }
-            }
-
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -9,7 +8,6 @@ namespace RepairLib
     // Options for repairing the boot code of a drive
     public class RepairBootDialog : Form
     {
-        private IContainer components = null;
         private RadioButton nt60Button;
         private RadioButton nt52Button;
         private Label driveLabel;
@@ -48,19 +46,6 @@ namespace RepairLib
         public bool FixMbr
         {
             get { return fixMbrBox.Checked; }
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                if (components != null)
-                {
-                    components.Dispose();
-                }
-            }
-
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

@@ -54,11 +54,21 @@ public class BackupRestoreTests
     }
 
     [Fact]
-    public void CleanRestoreIsOfferedOnlyOnUefi()
+    public void CleanRestoreIsNotOfferedOnBiosAndCancelDoesNothing()
     {
-        using (RestorePathDialog bios = new RestorePathDialog(false))
+        using (Dialogs.Setting("KERNEL32_FIRMWARE", "BIOS"))
         {
-            Assert.False(Dialogs.Find<CheckBox>(bios, "cleanRestoreBox").Enabled);
+            bool cleanRestoreEnabled = true;
+            MainForm form = Dialogs.OpenMainForm();
+            List<string> messages = Dialogs.Click(form, "restoreBcdButton", dialog =>
+            {
+                cleanRestoreEnabled = Dialogs.Find<CheckBox>(dialog, "cleanRestoreBox").Enabled;
+                Dialogs.FindButton(dialog, "Cancel").PerformClick();
+            });
+            form.Close();
+
+            Assert.False(cleanRestoreEnabled);
+            Assert.Empty(messages);
         }
     }
 }
