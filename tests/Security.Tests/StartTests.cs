@@ -93,11 +93,12 @@ public class StartTests
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             });
+            server.IsBackground = true;
             server.Start();
 
             VersionCheck check = new VersionCheck(url + "version.txt", "1.2.3.4", string.Empty);
             Assert.Equal(messages, Dialogs.Run(check.CheckForNewVersion).Count);
-            server.Join();
+            Assert.True(server.Join(5000));
         }
     }
 
