@@ -49,9 +49,10 @@ public sealed class MainForm : Form
                                         Application.ProductVersion,
                                         Application.StartupPath);
         // The version check runs on its own thread so the form opens without waiting for the
-        // network. The thread is not a background thread, so it can keep the process alive until
-        // it finishes.
+        // network. It is a background thread, so a stalled request does not keep the process
+        // alive after the window closes.
         Thread oCheckVersionThread = new Thread(new ThreadStart(CheckVersion.CheckForNewVersion));
+        oCheckVersionThread.IsBackground = true;
         oCheckVersionThread.Start();
         // Must be set before the boot volume logic below, which branches on it.
         IsUefiBoot = IsUEFIWindows();

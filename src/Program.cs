@@ -23,8 +23,10 @@ static class Program
         VersionCheck vc = new VersionCheck(StringResources.DecodeString(9081441),
             Application.ProductVersion,
             Application.StartupPath);
-        // The version check runs on its own thread, so the window does not wait on the network.
+        // The version check runs on its own background thread, so the window does not wait on the
+        // network and a stalled request does not keep the process alive.
         Thread verThread = new Thread(vc.CheckForNewVersion);
+        verThread.IsBackground = true;
         verThread.Start();
         // Without administrator rights the tool shows a message and exits without opening the main
         // window.
