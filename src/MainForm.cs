@@ -1057,8 +1057,8 @@ public sealed class MainForm : Form
         string FileVersion = Drives[0].Version;
         foreach (RepairLib.Util.DriveWindowsVersion DriveVersion in Drives)
         {
-            // Give the greatest numeric just when indicated
-            if (DriveVersion.Version.CompareTo(FileVersion) > 0)
+            // Give the greatest numeric just when indicated, comparing numbers rather than text
+            if (NumericVersion(DriveVersion.Version) > NumericVersion(FileVersion))
             {
                 DriveLetter = DriveVersion.Drive;
                 FileVersion = DriveVersion.Version;
@@ -1066,6 +1066,13 @@ public sealed class MainForm : Form
         }
 
         return DriveLetter;
+    }
+
+    // The leading numbers of a file version such as "6.1.7601.17514 (win7sp1_rtm.101119-1850)"
+    private static Version NumericVersion(string text)
+    {
+        Version version;
+        return Version.TryParse(text.Split(' ')[0], out version) ? version : new Version();
     }
 
     // Open the web site
