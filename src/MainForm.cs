@@ -25,7 +25,7 @@ public sealed class MainForm : Form
     private Button commandPromptButton;
     private Button bootSectorButton;
     private Button webSiteButton;
-    private Button loadEfiButton;
+    private Button ntBootEntryButton;
 
     [DllImport("Kernel32.dll", SetLastError=true)]
     private static extern
@@ -128,7 +128,7 @@ public sealed class MainForm : Form
         this.quickFixButton = new Button();
         this.commandPromptButton = new Button();
         this.bootSectorButton = new Button();
-        this.loadEfiButton = new Button();
+        this.ntBootEntryButton = new Button();
         this.buttonTable.SuspendLayout();
         this.SuspendLayout();
         //
@@ -150,7 +150,7 @@ public sealed class MainForm : Form
         this.buttonTable.Controls.Add(this.quickFixButton, 0, 4);
         this.buttonTable.Controls.Add(this.commandPromptButton, 0, 3);
         this.buttonTable.Controls.Add(this.bootSectorButton, 1, 1);
-        this.buttonTable.Controls.Add(this.loadEfiButton, 1, 3);
+        this.buttonTable.Controls.Add(this.ntBootEntryButton, 1, 3);
         this.buttonTable.Dock = DockStyle.Fill;
         this.buttonTable.Location = new Point(0, 0);
         this.buttonTable.Margin = new Padding(1);
@@ -253,7 +253,7 @@ public sealed class MainForm : Form
         this.repairBootButton.Text = StringResources.DecodeString(9082817);
         this.repairBootButton.TextAlign = ContentAlignment.MiddleLeft;
         this.repairBootButton.UseVisualStyleBackColor = false;
-        this.repairBootButton.Click += new EventHandler(this.BCDical_Click);
+        this.repairBootButton.Click += new EventHandler(this.repairBoot_Click);
         //
         // systemToolButton
         //
@@ -324,22 +324,22 @@ public sealed class MainForm : Form
         this.bootSectorButton.UseVisualStyleBackColor = false;
         this.bootSectorButton.Click += new EventHandler(this.explorePartitions_Click);
         //
-        // loadEfiButton
+        // ntBootEntryButton
         //
-        this.loadEfiButton.BackColor = SystemColors.ButtonFace;
-        this.loadEfiButton.Dock = DockStyle.Fill;
-        this.loadEfiButton.FlatAppearance.BorderSize = 0;
-        this.loadEfiButton.FlatStyle = FlatStyle.Flat;
-        this.loadEfiButton.Font = new Font(StringResources.DecodeString(9081016), 9.75F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
-        this.loadEfiButton.Location = new Point(209, 103);
-        this.loadEfiButton.Margin = new Padding(1);
-        this.loadEfiButton.Name = StringResources.DecodeString(9082588);
-        this.loadEfiButton.Size = new Size(207, 32);
-        this.loadEfiButton.TabIndex = 8;
-        this.loadEfiButton.Text = StringResources.DecodeString(9082566);
-        this.loadEfiButton.TextAlign = ContentAlignment.MiddleLeft;
-        this.loadEfiButton.UseVisualStyleBackColor = false;
-        this.loadEfiButton.Click += new EventHandler(this.loadFile_Click);
+        this.ntBootEntryButton.BackColor = SystemColors.ButtonFace;
+        this.ntBootEntryButton.Dock = DockStyle.Fill;
+        this.ntBootEntryButton.FlatAppearance.BorderSize = 0;
+        this.ntBootEntryButton.FlatStyle = FlatStyle.Flat;
+        this.ntBootEntryButton.Font = new Font(StringResources.DecodeString(9081016), 9.75F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+        this.ntBootEntryButton.Location = new Point(209, 103);
+        this.ntBootEntryButton.Margin = new Padding(1);
+        this.ntBootEntryButton.Name = StringResources.DecodeString(9082588);
+        this.ntBootEntryButton.Size = new Size(207, 32);
+        this.ntBootEntryButton.TabIndex = 8;
+        this.ntBootEntryButton.Text = StringResources.DecodeString(9082566);
+        this.ntBootEntryButton.TextAlign = ContentAlignment.MiddleLeft;
+        this.ntBootEntryButton.UseVisualStyleBackColor = false;
+        this.ntBootEntryButton.Click += new EventHandler(this.ntBootEntry_Click);
         //
         // MainForm
         //
@@ -1082,7 +1082,7 @@ public sealed class MainForm : Form
     }
 
     // Repair the boot code with user selected options
-    private void BCDical_Click(object sender, EventArgs e)
+    private void repairBoot_Click(object sender, EventArgs e)
     {
         RepairLib.RepairBootDialog RepairBootOptions = new RepairLib.RepairBootDialog();
         DialogResult RepairBootOptionsResult = RepairBootOptions.ShowDialog();
@@ -1181,15 +1181,15 @@ public sealed class MainForm : Form
         return strBootVol + StringResources.DecodeString(9077183) + strEFIDrive + StringResources.DecodeString(9077175);
     }
 
-    // Legacy Boot Menu
+    // Show the boot sector viewer
     private void explorePartitions_Click(object sender, EventArgs e)
     {
         BootSectorViewer.BootSectorViewerForm BootSectorWnd = new BootSectorViewer.BootSectorViewerForm();
         BootSectorWnd.Show();
     }
 
-    // Load an EFI boot loader from a user selected folder
-    private void loadFile_Click(object sender, EventArgs e)
+    // Add a boot entry for the NT loader files in a user selected folder
+    private void ntBootEntry_Click(object sender, EventArgs e)
     {
         // Confirm the action
         if (IsUefiBoot == true)

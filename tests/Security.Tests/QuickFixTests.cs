@@ -23,8 +23,8 @@ public class QuickFixTests
         string folder = Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
         MainForm form = Dialogs.OpenMainForm();
         bool folderAsked = false;
-        List<string> refused = Dialogs.Click(form, "loadEfiButton", dialog => folderAsked = true, "No");
-        List<string> messages = Dialogs.Click(form, "loadEfiButton", dialog => Dialogs.ChooseFolder(dialog, folder), "Yes");
+        List<string> refused = Dialogs.Click(form, "ntBootEntryButton", dialog => folderAsked = true, "No");
+        List<string> messages = Dialogs.Click(form, "ntBootEntryButton", dialog => Dialogs.ChooseFolder(dialog, folder), "Yes");
         form.Close();
 
         Assert.Equal(new[] { "X0X|X0X" }, refused);
