@@ -1032,7 +1032,7 @@ public sealed class MainForm : Form
     private bool PrepareActivePartitionBoot(List<RepairLib.Util.DriveWindowsVersion> Drives)
     {
         string strDrive = ChooseGreatestDrive(Drives);
-        string strActivePartition = RepairLib.DiskNative.GetActivePartition1();
+        string strActivePartition = RepairLib.DiskNative.GetActivePartition();
         string[] PartitionParts = strActivePartition.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         string strPartitionPath = string.Empty;
 
@@ -1096,28 +1096,28 @@ public sealed class MainForm : Form
         Update();
 
         // Execute the external program
-        string CmdArgRegUtilNT60 = StringResources.DecodeString(9081912);
+        string RepairBootArgs = StringResources.DecodeString(9081912);
         if (RepairBootOptions.NT60 == true)
         {
-            CmdArgRegUtilNT60 += StringResources.DecodeString(9081904);
+            RepairBootArgs += StringResources.DecodeString(9081904);
         }
         else
         {
-            CmdArgRegUtilNT60 += StringResources.DecodeString(9081891);
+            RepairBootArgs += StringResources.DecodeString(9081891);
         }
 
-        CmdArgRegUtilNT60 += RepairBootOptions.Drive;
+        RepairBootArgs += RepairBootOptions.Drive;
         if (RepairBootOptions.Force == true)
         {
-            CmdArgRegUtilNT60 += StringResources.DecodeString(9081878);
+            RepairBootArgs += StringResources.DecodeString(9081878);
         }
 
         if (RepairBootOptions.FixMbr == true)
         {
-            CmdArgRegUtilNT60 += StringResources.DecodeString(9081863);
+            RepairBootArgs += StringResources.DecodeString(9081863);
         }
 
-        RunRepairExternalExe(CmdArgRegUtilNT60, true);
+        RunRepairExternalExe(RepairBootArgs, true);
     }
 
     // Start a tool from the system folder
@@ -1194,36 +1194,36 @@ public sealed class MainForm : Form
         // Confirm the action
         if (IsUefiBoot == true)
         {
-            DialogResult UEFI33Result;
+            DialogResult UefiWarningResult;
 
-            UEFI33Result = MessageBox.Show(StringResources.DecodeString(9077167)
+            UefiWarningResult = MessageBox.Show(StringResources.DecodeString(9077167)
                             , StringResources.DecodeString(9077088)
                             , MessageBoxButtons.YesNo
                             , MessageBoxIcon.Warning);
-            if (UEFI33Result == DialogResult.No)
+            if (UefiWarningResult == DialogResult.No)
             {
                 return;
             }
         }
 
-        // Confirm the action
-        FolderBrowserDialog Path = new FolderBrowserDialog();
-        Path.RootFolder = Environment.SpecialFolder.MyComputer;
-        Path.ShowNewFolderButton = false;
-        Path.Description = StringResources.DecodeString(9077074);
+        // Ask for the folder that holds the loader files
+        FolderBrowserDialog FolderDialog = new FolderBrowserDialog();
+        FolderDialog.RootFolder = Environment.SpecialFolder.MyComputer;
+        FolderDialog.ShowNewFolderButton = false;
+        FolderDialog.Description = StringResources.DecodeString(9077074);
 
         // Exit if the user cancels the operation
-        DialogResult dialogResult = Path.ShowDialog();
+        DialogResult dialogResult = FolderDialog.ShowDialog();
         if (dialogResult != DialogResult.OK)
         {
             return;
         }
 
         // Figure out the Windows Version we found
-        string strSysDrive = Path.SelectedPath.Substring(0, 2);
-        string strDirPath = Path.SelectedPath.Substring(2, Path.SelectedPath.Length - 2);
+        string strSysDrive = FolderDialog.SelectedPath.Substring(0, 2);
+        string strDirPath = FolderDialog.SelectedPath.Substring(2, FolderDialog.SelectedPath.Length - 2);
 
-        if (File.Exists(Path.SelectedPath + StringResources.DecodeString(9077020)) == false)
+        if (File.Exists(FolderDialog.SelectedPath + StringResources.DecodeString(9077020)) == false)
         {
             MessageBox.Show(StringResources.DecodeString(9076991) + strSysDrive + strDirPath,
                             StringResources.DecodeString(9082370),
@@ -1233,9 +1233,9 @@ public sealed class MainForm : Form
             return;
         }
 
-        FileVersionInfo FileInfo = FileVersionInfo.GetVersionInfo(Path.SelectedPath
+        FileVersionInfo VersionInfo = FileVersionInfo.GetVersionInfo(FolderDialog.SelectedPath
                                                                     + StringResources.DecodeString(9077020));
-        string strBootManagerVer = FileInfo.FileVersion;
+        string strBootManagerVer = VersionInfo.FileVersion;
 
         // Reject the versions that are not supported
         if (strBootManagerVer.StartsWith(StringResources.DecodeString(9076921)) == true ||

@@ -77,7 +77,7 @@ namespace RepairLib
         }
 
         // Device path of the active partition on the first disk, or empty
-        public static string GetActivePartition1()
+        public static string GetActivePartition()
         {
             try
             {

@@ -35,13 +35,13 @@ public class QuickFixTests
     [Fact]
     public void ActivePartitionOfTheFirstDisk()
     {
-        Assert.Equal(@"\Device\Harddisk0\Partition2", DiskNative.GetActivePartition1());
+        Assert.Equal(@"\Device\Harddisk0\Partition2", DiskNative.GetActivePartition());
 
         string disk = Path.GetTempFileName();
         File.WriteAllBytes(disk, new byte[DiskNative.SectorSize]);
         using (Dialogs.Setting("KERNEL32_DISKS", disk))
         {
-            Assert.Equal(string.Empty, DiskNative.GetActivePartition1());
+            Assert.Equal(string.Empty, DiskNative.GetActivePartition());
         }
         File.Delete(disk);
     }
