@@ -378,8 +378,6 @@ public sealed class MainForm : Form
 
     private bool IsUEFIWindows()
     {
-        bool bWinUEFIResult;
-
         // On a legacy BIOS system any firmware variable request fails with
         // last error == 1, so any other result means UEFI Windows.
         int size = GetFirmwareEnvironmentVariable( string.Empty,
@@ -392,16 +390,7 @@ public sealed class MainForm : Form
         // firmware variable call. On UEFI Windows the same call with an empty name and zero-sized
         // buffer still returns 0 but leaves a different error, so only the pair (0, 1) means
         // legacy.
-        if (size != 0 || Marshal.GetLastWin32Error() != 1)
-        {
-            bWinUEFIResult = true;
-        }
-        else
-        {
-            bWinUEFIResult = false;
-        }
-
-        return bWinUEFIResult;
+        return size != 0 || Marshal.GetLastWin32Error() != 1;
     }
 
     // Open the web site if a network is available
@@ -526,10 +515,7 @@ public sealed class MainForm : Form
     {
         Process BcdBootProcess = new Process();
         BcdBootProcess.EnableRaisingEvents = false;
-        string BcdBootProcessPath = Application.StartupPath;
-
-        string filename = RepairLib.Util.MakeExePath(BcdBootProcessPath, StringResources.DecodeString(9082097));
-        BcdBootProcess.StartInfo.FileName = filename;
+        BcdBootProcess.StartInfo.FileName = RepairLib.Util.MakeExePath(Application.StartupPath, StringResources.DecodeString(9082097));
         BcdBootProcess.StartInfo.Arguments = CmdOptions;
 
         int ExitCode;
@@ -584,10 +570,7 @@ public sealed class MainForm : Form
     {
         Process RepairProcess = new Process();
         RepairProcess.EnableRaisingEvents = false;
-        string RepairProcessPath = Application.StartupPath;
-
-        string filename = RepairLib.Util.MakeExePath(RepairProcessPath, StringResources.DecodeString(9083899));
-        RepairProcess.StartInfo.FileName = filename;
+        RepairProcess.StartInfo.FileName = RepairLib.Util.MakeExePath(Application.StartupPath, StringResources.DecodeString(9083899));
         RepairProcess.StartInfo.Arguments = CmdOptions;
         RepairProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
@@ -692,9 +675,7 @@ public sealed class MainForm : Form
             }
 
             BackupProcess.EnableRaisingEvents = false;
-            string BackupProcessPath = Application.StartupPath;
-            string filename = RepairLib.Util.MakeExePath(BackupProcessPath, StringResources.DecodeString(9083556));
-            BackupProcess.StartInfo.FileName = filename;
+            BackupProcess.StartInfo.FileName = RepairLib.Util.MakeExePath(Application.StartupPath, StringResources.DecodeString(9083556));
             BackupProcess.StartInfo.Arguments = StringResources.DecodeString(9083538) + BCDPath;
             BackupProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             BackupProcess.Start();
@@ -764,9 +745,7 @@ public sealed class MainForm : Form
 
         Process RestoreProcess = new Process();
         RestoreProcess.EnableRaisingEvents = false;
-        string RestoreProcessPath = Application.StartupPath;
-        string filename = RepairLib.Util.MakeExePath(RestoreProcessPath, StringResources.DecodeString(9083556));
-        RestoreProcess.StartInfo.FileName = filename;
+        RestoreProcess.StartInfo.FileName = RepairLib.Util.MakeExePath(Application.StartupPath, StringResources.DecodeString(9083556));
         RestoreProcess.StartInfo.Arguments = StringResources.DecodeString(9083283)
                                              + RestoreDialog.GetFileName()
                                              + (RestoreDialog.IsCleanRestore() ? StringResources.DecodeString(9083267) : string.Empty);

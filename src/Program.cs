@@ -30,8 +30,7 @@ static class Program
         verThread.Start();
         // Without administrator rights the tool shows a message and exits without opening the main
         // window.
-        bool admin = IsAdmin();
-        if (admin)
+        if (IsAdmin())
         {
             Application.Run(new MainForm());
         }
@@ -48,8 +47,7 @@ static class Program
     private static bool IsAdmin()
     {
         WindowsPrincipal windowsPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-        bool admin = windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator);
-        return admin;
+        return windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator);
     }
 
     /// <summary>
