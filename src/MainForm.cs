@@ -1036,7 +1036,7 @@ public sealed class MainForm : Form
         string FileVersion = Drives[0].Version;
         foreach (RepairLib.Util.DriveWindowsVersion DriveVersion in Drives)
         {
-            // Give the greatest numeric just when indicated, comparing numbers rather than text
+            // Keep the drive with the greatest version, compared as numbers rather than text
             if (NumericVersion(DriveVersion.Version) > NumericVersion(FileVersion))
             {
                 DriveLetter = DriveVersion.Drive;
